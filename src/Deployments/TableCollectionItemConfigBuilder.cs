@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+using CloudStairsFramework.Domain.Configuration;
+using CloudStairsFramework.Domain.DocumentDeployment.Table;
+
+namespace VBScriptEnvironment.Deployments
+{
+    /// <summary>
+    /// Wraps the shared table config builder under the name "TableCollection", which the runtime
+    /// uses to pick its handler.
+    /// </summary>
+    public class TableCollectionItemConfigBuilder : INamedConfigurationBuilder
+    {
+        readonly TableDeploymentItemConfigBuilder _tableDeplymentItemBuilder =
+            new TableDeploymentItemConfigBuilder();
+        
+        public void FromXml(string configurationXml)
+        {
+            _tableDeplymentItemBuilder.FromXml(configurationXml);
+        }
+
+        public string ToXml()
+        {
+            return _tableDeplymentItemBuilder.ToXml();
+        }
+
+        /// <summary>
+        /// Exposes the wrapped builder so the table data builder can read it without copying
+        /// settings.
+        /// </summary>
+        internal TableDeploymentItemConfigBuilder ToConfigBuilder()
+        {
+            return _tableDeplymentItemBuilder;
+        }
+
+
+        public string Name => "TableCollection";
+
+        public string Description => "Provides access to a document data as a table looking collection(a list of lists of values)";
+        /// <summary>
+        /// TableName becomes the global name under which the script sees the table.
+        /// </summary>
+        public string TableName {
+            get => _tableDeplymentItemBuilder.TableName;
+            set => _tableDeplymentItemBuilder.TableName = value;
+        }
+
+        public string RowXPath {
+            get => _tableDeplymentItemBuilder.RowXPath;
+            set => _tableDeplymentItemBuilder.RowXPath = value;
+        }
+
+        public List<string> ColumnXPaths => _tableDeplymentItemBuilder.ColumnXPaths;
+    }
+}
