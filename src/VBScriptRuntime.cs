@@ -80,8 +80,7 @@ namespace VBScriptEnvironment
             IDictionary<string, object> inputVariables = null,
             IDictionary<string, object> inputInitVariables = null)
         {
-            var scriptControl = (ScriptControl)Activator.CreateInstance(
-                    Type.GetTypeFromCLSID(new Guid("0E59F1D5-1FBE-11D0-8FF2-00A0D10038BC")));
+            var scriptControl = new ScriptControl();
 
             var businessTaskScript = _templateSettings.VbScript;
 
