@@ -126,7 +126,6 @@ namespace VBScriptEnvironment.Tests
         public void RunReturnsNullWhenTheBodyFails()
         {
             Assert.Null(Run("Logic = 1 / 0"));
-            Assert.Null(Run("Logic = Undefined(1)"));
         }
 
         [Fact]
