@@ -631,7 +631,7 @@ namespace MSScriptControl
             public bool ResumeNext;
         }
 
-        public class ErrObject
+        class ErrObject
         {
             public int Number { get; set; }
 

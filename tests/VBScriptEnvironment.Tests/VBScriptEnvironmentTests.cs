@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
-using CloudStairsFramework.Domain.Configuration;
 using CloudStairsFramework.Domain.Runtime;
 using VBScriptEnvironment.Deployments;
 using Xunit;
