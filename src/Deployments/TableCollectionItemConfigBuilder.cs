@@ -10,17 +10,17 @@ namespace VBScriptEnvironment.Deployments
     /// </summary>
     public class TableCollectionItemConfigBuilder : INamedConfigurationBuilder
     {
-        readonly TableDeploymentItemConfigBuilder _tableDeplymentItemBuilder =
+        readonly TableDeploymentItemConfigBuilder _tableDeploymentItemConfigBuilder =
             new TableDeploymentItemConfigBuilder();
         
         public void FromXml(string configurationXml)
         {
-            _tableDeplymentItemBuilder.FromXml(configurationXml);
+            _tableDeploymentItemConfigBuilder.FromXml(configurationXml);
         }
 
         public string ToXml()
         {
-            return _tableDeplymentItemBuilder.ToXml();
+            return _tableDeploymentItemConfigBuilder.ToXml();
         }
 
         /// <summary>
@@ -29,7 +29,7 @@ namespace VBScriptEnvironment.Deployments
         /// </summary>
         internal TableDeploymentItemConfigBuilder ToConfigBuilder()
         {
-            return _tableDeplymentItemBuilder;
+            return _tableDeploymentItemConfigBuilder;
         }
 
 
@@ -40,15 +40,15 @@ namespace VBScriptEnvironment.Deployments
         /// TableName becomes the global name under which the script sees the table.
         /// </summary>
         public string TableName {
-            get => _tableDeplymentItemBuilder.TableName;
-            set => _tableDeplymentItemBuilder.TableName = value;
+            get => _tableDeploymentItemConfigBuilder.TableName;
+            set => _tableDeploymentItemConfigBuilder.TableName = value;
         }
 
         public string RowXPath {
-            get => _tableDeplymentItemBuilder.RowXPath;
-            set => _tableDeplymentItemBuilder.RowXPath = value;
+            get => _tableDeploymentItemConfigBuilder.RowXPath;
+            set => _tableDeploymentItemConfigBuilder.RowXPath = value;
         }
 
-        public List<string> ColumnXPaths => _tableDeplymentItemBuilder.ColumnXPaths;
+        public List<string> ColumnXPaths => _tableDeploymentItemConfigBuilder.ColumnXPaths;
     }
 }
