@@ -51,10 +51,10 @@ namespace VBScriptEnvironment
             // build the runtime that places one table into the script.
             _deploymentItemHandlers.Add(
                 () => new TableCollectionItemConfigBuilder(),
-                (itemConfig, sqlConn) =>
+                (itemConfig, scriptControl) =>
                     new TableCollectionItemRuntime(
                         (TableCollectionItemConfigBuilder)itemConfig,
-                        new TableCollectionItemDeployer(sqlConn))
+                        new TableCollectionItemDeployer(scriptControl))
                 );
         }
 

@@ -28,9 +28,9 @@ namespace VBScriptEnvironment
             }
 
             var serializer = new XmlSerializer(typeof(ConfigDTO));
-            using (var writer = new StringReader(configurationXml))
+            using (var reader = new StringReader(configurationXml))
             {
-                var deserializedDTO = (ConfigDTO)serializer.Deserialize(writer);
+                var deserializedDTO = (ConfigDTO)serializer.Deserialize(reader);
                 VbScript = deserializedDTO.VbScript;
             }
         }
