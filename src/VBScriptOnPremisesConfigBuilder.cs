@@ -53,7 +53,7 @@ namespace VBScriptEnvironment
                         // ValueType is the full type name written by ToXml, for example
                         // "System.Int32", so the text "42" becomes the int 42.
                         var dataType = Type.GetType(dataItem.ValueType);
-                        val = Convert.ChangeType((string)dataItem.ValueAsString.ToString(), dataType);
+                        val = Convert.ChangeType(dataItem.ValueAsString.ToString(), dataType);
                     }
                     // Duplicate names keep the last value read.
                     this.Data[dataItem.Name] = val;
