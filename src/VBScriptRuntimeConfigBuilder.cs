@@ -10,8 +10,7 @@ namespace VBScriptEnvironment
     /// </summary>
     public class VBScriptRuntimeConfigBuilder : IConfigurationBuilder
     {
-        internal VBScriptRuntimeConfigBuilder(
-                )
+        internal VBScriptRuntimeConfigBuilder()
         {
         }
 
