@@ -9,7 +9,7 @@ namespace VBScriptEnvironment.Scripting
         /// Lazy matching ends each block at the first following End Function or End Sub, so nested
         /// or commented keywords can cut a block short.
         /// </summary>
-        static readonly Regex _extractSubroutineRegex = new Regex(@"(Function\s+.*?End\s+Function|Sub\s+.*?End\s+Sub)",
+        static readonly Regex _extractSubroutineRegex = new Regex(@"\b(?:(?:Public|Private)\s+)?(Function\s+.*?End\s+Function|Sub\s+.*?End\s+Sub)",
             RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
         /// <summary>

@@ -53,7 +53,7 @@ namespace MSScriptControl
             var moduleCode = new List<Statement>();
             while (lines.Count > 0)
             {
-                var header = Regex.Match(lines.Peek(), @"^(Sub|Function)\s+(\w+)\s*(?:\((.*)\))?$", IgnoreCase);
+                var header = Regex.Match(lines.Peek(), @"^(?:(?:Public|Private)\s+)?(Sub|Function)\s+(\w+)\s*(?:\((.*)\))?$", IgnoreCase);
                 if (!header.Success)
                 {
                     moduleCode.Add(ParseStatement(lines));

@@ -115,8 +115,9 @@ namespace VBScriptEnvironment.Tests
         public void RunReturnsTheResultOfTheBodyThatCallsTheScriptsFunctions()
         {
             var result = Run(
-                "Function Twice(x)\n  Twice = x * 2\nEnd Function\n" +
-                "Sub Ignore()\nEnd Sub\n" +
+                "Call IgnoreSub\n" +
+                "Public Function Twice(x)\n  Twice = x * 2\nEnd Function\n" +
+                "Private Sub IgnoreSub()\nEnd Sub\n" +
                 "Dim n\nn = Twice(20) + 2\nIf n > 40 Then\n  Logic = n\nElse\n  Logic = 0\nEnd If");
             Assert.Equal(42, result);
         }
