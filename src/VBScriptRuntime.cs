@@ -202,7 +202,7 @@ Log(()=>"Done");
                     var itemHandlerTuple = _deploymentItemHandlers.Where(pair => pair.Key().Name == deployment.Key).FirstOrDefault();
                     if (itemHandlerTuple.Key == null)
                     {
-                        throw new ApplicationException($"Unsupported deployment type: ${deployment}");
+                        throw new ApplicationException($"Unsupported deployment type: {deployment.Key}");
                     }
 
                     foreach (var deploymentItemConfig in deployment.Value)
